@@ -11,7 +11,6 @@ using DevExpress.XtraEditors.Repository;
 using DevExpress.XtraEditors;
 using DevExpress.XtraGrid.Views.Base;
 using DevExpress.Utils;
-using DevExpress.XtraGrid.Filter;
 using Torvoza.Controls;
 using Torvoza.Eip;
 using Torvoza.Core;
