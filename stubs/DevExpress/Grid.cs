@@ -224,6 +224,16 @@ namespace DevExpress.XtraGrid.Views.Grid
         public ShowFilterPanelMode ShowFilterPanelMode;
     }
 
+    /// <summary>A combo cell whose text is parsed by its view: a lookup's display text gives its value.</summary>
+    internal class ComboBoxCell : DataGridViewComboBoxCell
+    {
+        public override object ParseFormattedValue(object formattedValue, DataGridViewCellStyle cellStyle, TypeConverter formattedValueTypeConverter, TypeConverter valueTypeConverter)
+        {
+            GridView view = ((GridControl)DataGridView).MainView;
+            return view.ParseValue(view.ColumnAt(ColumnIndex), formattedValue);
+        }
+    }
+
     public class GridView : BaseView
     {
         public const int NewItemRowHandle = -2147483647;
@@ -235,6 +245,8 @@ namespace DevExpress.XtraGrid.Views.Grid
         private string _filter = "";
         // Set while an editor event runs: HideEditor and CloseEditor then drop the value being validated or changed.
         private bool _inEditorEvent, _dropValue;
+        // The row, field and value that a dropped edit puts back once the editor has closed.
+        private object[] _restore;
 
         public readonly GridColumnCollection Columns = new GridColumnCollection();
         public readonly GridOptionsBehavior OptionsBehavior;
@@ -269,9 +281,14 @@ namespace DevExpress.XtraGrid.Views.Grid
                 value.CellClick += delegate (object s, DataGridViewCellEventArgs e) { if (e.RowIndex >= 0) value.BeginEdit(true); };
                 value.CellBeginEdit += OnCellBeginEdit;
                 value.EditingControlShowing += OnEditingControlShowing;
-                value.CurrentCellDirtyStateChanged += OnCurrentCellDirtyStateChanged;
+                value.CellContentClick += OnCellContentClick;
                 value.CellValidating += OnCellValidating;
-                value.CellParsing += OnCellParsing;
+                value.CellEndEdit += delegate
+                {
+                    object[] restore = _restore;
+                    _restore = null;
+                    if (restore != null) SetRowCellValue((int)restore[0], (string)restore[1], restore[2]);
+                };
                 value.CellValueChanged += delegate (object s, DataGridViewCellEventArgs e)
                 {
                     if (e.RowIndex >= 0) CellValueChanged?.Invoke(this, CellArgs(e.RowIndex, e.ColumnIndex, value[e.ColumnIndex, e.RowIndex].Value));
@@ -310,7 +327,7 @@ namespace DevExpress.XtraGrid.Views.Grid
             else if (edit is RepositoryItemTextEdit) column = new DataGridViewTextBoxColumn();
             else
             {
-                DataGridViewComboBoxColumn combo = new DataGridViewComboBoxColumn();
+                DataGridViewComboBoxColumn combo = new DataGridViewComboBoxColumn { CellTemplate = new ComboBoxCell() };
                 RepositoryItemLookUpEdit lookUp = edit as RepositoryItemLookUpEdit;
                 if (lookUp != null)
                 {
@@ -335,7 +352,7 @@ namespace DevExpress.XtraGrid.Views.Grid
             _grid.Columns.Insert(index, c.Column = column);
         }
 
-        private GridColumn ColumnAt(int index)
+        internal GridColumn ColumnAt(int index)
         {
             return Columns.Find(c => c.Column.Index == index);
         }
@@ -420,25 +437,25 @@ namespace DevExpress.XtraGrid.Views.Grid
         public int FocusedRowHandle
         {
             get { return _focusedRow; }
-            set { MoveTo(value); }
+            set { MoveTo(value, _focusedColumn); }
         }
 
         public GridColumn FocusedColumn
         {
             get { return _focusedColumn; }
-            set
-            {
-                _focusedColumn = value;
-                MoveTo(_focusedRow);
-            }
+            set { MoveTo(_focusedRow, value); }
         }
 
-        private void MoveTo(int rowHandle)
+        /// <summary>Moves the current cell, which raises the focus events; without a row the column is only kept.</summary>
+        private void MoveTo(int rowHandle, GridColumn column)
         {
-            if (rowHandle < 0 || rowHandle >= _grid.Rows.Count) return;
-            DataGridViewColumn column = _focusedColumn != null && _focusedColumn.Visible ? _focusedColumn.Column
-                : _grid.Columns.GetFirstColumn(DataGridViewElementStates.Visible);
-            if (column != null) _grid.CurrentCell = _grid[column.Index, rowHandle];
+            if (rowHandle < 0 || rowHandle >= _grid.Rows.Count)
+            {
+                _focusedColumn = column;
+                return;
+            }
+            DataGridViewColumn target = column != null && column.Visible ? column.Column : _grid.Columns.GetFirstColumn(DataGridViewElementStates.Visible);
+            if (target != null) _grid.CurrentCell = _grid[target.Index, rowHandle];
         }
 
         private void SyncFocus()
@@ -464,7 +481,7 @@ namespace DevExpress.XtraGrid.Views.Grid
             Table.Rows.Add(row);
             for (int i = 0; i < RowCount; i++)
             {
-                if (_view[i].Row == row) MoveTo(i);
+                if (_view[i].Row == row) MoveTo(i, _focusedColumn);
             }
         }
 
@@ -504,7 +521,7 @@ namespace DevExpress.XtraGrid.Views.Grid
             return value == null ? "" : value.ToString();
         }
 
-        private object ParseValue(GridColumn column, object formattedValue)
+        internal object ParseValue(GridColumn column, object formattedValue)
         {
             RepositoryItemLookUpEdit lookUp = column.RealColumnEdit as RepositoryItemLookUpEdit;
             if (lookUp != null)
@@ -556,10 +573,10 @@ namespace DevExpress.XtraGrid.Views.Grid
         }
 
         /// <summary>A check box raises CellValueChanging as it is ticked, then its value is posted unless dropped.</summary>
-        private void OnCurrentCellDirtyStateChanged(object sender, EventArgs e)
+        private void OnCellContentClick(object sender, DataGridViewCellEventArgs e)
         {
             DataGridViewCell cell = _grid.CurrentCell;
-            if (!_grid.IsCurrentCellDirty || !(cell is DataGridViewCheckBoxCell)) return;
+            if (!(cell is DataGridViewCheckBoxCell) || !cell.IsInEditMode) return;
             _inEditorEvent = true;
             _dropValue = false;
             try
@@ -571,14 +588,14 @@ namespace DevExpress.XtraGrid.Views.Grid
                 _inEditorEvent = false;
             }
             if (_dropValue) _grid.CancelEdit();
-            else _grid.CommitEdit(DataGridViewDataErrorContexts.Commit);
+            else _grid.EndEdit();
         }
 
         private void OnCellValidating(object sender, DataGridViewCellValidatingEventArgs e)
         {
             if (!_grid.IsCurrentCellInEditMode || e.RowIndex >= RowCount) return;
             GridColumn column = ColumnAt(e.ColumnIndex);
-            object value = ParseValue(column, e.FormattedValue);
+            object value = ParseValue(column, _grid.CurrentCell.EditedFormattedValue);
             if (value.Equals(GetRowCellValue(e.RowIndex, column.FieldName))) return;
             BaseContainerValidateEditorEventArgs args = new BaseContainerValidateEditorEventArgs(value);
             _inEditorEvent = true;
@@ -593,17 +610,7 @@ namespace DevExpress.XtraGrid.Views.Grid
             }
             _grid.Rows[e.RowIndex].ErrorText = args.Valid || _dropValue ? "" : args.ErrorText;
             e.Cancel = !args.Valid && !_dropValue;
-            if (_dropValue) _grid.CancelEdit();
-        }
-
-        private void OnCellParsing(object sender, DataGridViewCellParsingEventArgs e)
-        {
-            GridColumn column = ColumnAt(e.ColumnIndex);
-            if (column.RealColumnEdit is RepositoryItemLookUpEdit || column.RealColumnEdit is RepositoryItemComboBox)
-            {
-                e.Value = ParseValue(column, e.Value);
-                e.ParsingApplied = true;
-            }
+            if (_dropValue) _restore = new object[] { e.RowIndex, column.FieldName, GetRowCellValue(e.RowIndex, column.FieldName) };
         }
 
         private void OnCellFormatting(object sender, DataGridViewCellFormattingEventArgs e)
