@@ -110,6 +110,16 @@ namespace Torvoza.Vip.Tests
         }
 
         [Fact]
+        public void Probe2()
+        {
+            Sql("INSERT INTO VipGrade (VipGradeGroup, VipGrade) VALUES ('G', 'A');INSERT INTO VipGradeUpPolicy VALUES ('A', 2, 30, 100, NULL)");
+            Open();
+            Console.WriteLine("focus m=" + Grades.GridControl.ContainsFocus + "/" + Grades.GridControl.Focused + " d=" + Rules.GridControl.ContainsFocus + "/" + Rules.GridControl.Focused + " active=" + _form.ActiveControl);
+            Grades.GridControl.Focus(); Application.DoEvents();
+            Console.WriteLine("focus m=" + Grades.GridControl.ContainsFocus + "/" + Grades.GridControl.Focused + " d=" + Rules.GridControl.ContainsFocus + "/" + Rules.GridControl.Focused + " active=" + _form.ActiveControl);
+        }
+
+        [Fact]
         public void Probe()
         {
             Sql("INSERT INTO VipGrade (VipGradeGroup, VipGrade, VipGradeName, ValidDays, IsDefault, ParentVipGrade) VALUES ('G', 'A', 'Gold', 0, 1, NULL), ('G', 'B', 'Silver', 5, 0, 'A');"

@@ -68,21 +68,22 @@ namespace Torvoza.Controls
         {
         }
 
+        /// <summary>Saves the rows of the grid that has the focus, else the form's first grid, to the CSV file the user picks.</summary>
         private void Export()
-        {
-            using (SaveFileDialog dialog = new SaveFileDialog { Filter = "CSV (*.csv)|*.csv" })
-            {
-                if (dialog.ShowDialog() == DialogResult.OK) ExportTo(dialog.FileName);
-            }
-        }
-
-        /// <summary>Writes the rows of the grid that has the focus, else the form's first grid, to a CSV file:
-        /// the visible columns, their captions as the header.</summary>
-        public void ExportTo(string fileName)
         {
             List<GridControl> grids = new List<GridControl>();
             FindGrids(_barNavigation.FindForm(), grids);
+            grids.Sort((a, b) => a.TabIndex.CompareTo(b.TabIndex));
             GridView view = (grids.Find(g => g.ContainsFocus) ?? grids[0]).MainView;
+            using (SaveFileDialog dialog = new SaveFileDialog { Filter = "CSV (*.csv)|*.csv" })
+            {
+                if (dialog.ShowDialog() == DialogResult.OK) ExportTo(view, dialog.FileName);
+            }
+        }
+
+        /// <summary>Writes the view's rows to a CSV file: the visible columns, their captions as the header.</summary>
+        public static void ExportTo(GridView view, string fileName)
+        {
             List<GridColumn> columns = view.Columns.FindAll(c => c.Visible);
             columns.Sort((a, b) => a.VisibleIndex.CompareTo(b.VisibleIndex));
             StringBuilder csv = new StringBuilder();

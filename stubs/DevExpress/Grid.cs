@@ -29,6 +29,13 @@ namespace DevExpress.XtraGrid
             MultiSelect = false;
         }
 
+        /// <summary>A click gives the grid the keyboard focus, which Mono's DataGridView does not take by itself.</summary>
+        protected override void OnMouseDown(MouseEventArgs e)
+        {
+            Focus();
+            base.OnMouseDown(e);
+        }
+
         public GridView MainView
         {
             get { return _mainView; }
@@ -569,6 +576,7 @@ namespace DevExpress.XtraGrid.Views.Grid
                 comboBox.DropDownStyle = ComboBoxStyle.DropDown;
                 comboBox.Items.Clear();
                 comboBox.Items.AddRange(combo.Items.ToArray());
+                comboBox.Text = Convert.ToString(_grid.CurrentCell.FormattedValue);
             }
         }
 
