@@ -430,14 +430,14 @@ namespace DevExpress.XtraGrid.Views.Grid
             get { return _focusedColumn == null ? null : GetFocusedRowCellValue(_focusedColumn.FieldName); }
         }
 
-        /// <summary>Whether the focused row has a value being edited or changes not yet ended.</summary>
+        /// <summary>Whether the focused row has a changed value being validated or changes not yet ended.</summary>
         public bool FocusedRowModified
         {
             get
             {
                 if (_focusedRow < 0 || _focusedRow >= RowCount) return false;
                 DataRowView row = _view[_focusedRow];
-                return _grid.IsCurrentCellDirty || row.IsEdit || row.IsNew;
+                return _inEditorEvent || row.IsEdit || row.IsNew;
             }
         }
 
