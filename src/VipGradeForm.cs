@@ -224,9 +224,9 @@ namespace Torvoza.Vip
             gridView1.PostEditor(); //最后再检查一次Editor保存改正?
             gridView1.UpdateCurrentRow(); //编辑完成保存提交编辑行
             #region 检查录入数据,清除空行
-            // Detail rows are cleared first, and their VipGrade key is ignored when judging
-            // emptiness, because a new detail row always gets the focused grade's code from
-            // gvDetail_InitNewRow and would otherwise never count as empty.
+            // Detail rows are cleared first, and their VipGrade key and the not-chosen UpType -1 are
+            // ignored when judging emptiness, because gvDetail_InitNewRow always sets both on a new
+            // detail row and it would otherwise never count as empty.
             DeleteEmptyRow2(_DsVipGrade.Tables[DETAILTABLENAME]);
             // Boolean columns are ignored in the emptiness test, since InitNewRow fills every flag
             // with false; a row with only flags set is still removed.
@@ -425,7 +425,8 @@ namespace Torvoza.Vip
                     {
                         if (soureDt.Columns[j].DataType != typeof(bool) &&
                             !ConvertService.ConvertToString(soureDt.Rows[i][j]).Equals("") &&
-                            !(soureDt.Columns[j].ColumnName == "VipGrade"))
+                            !(soureDt.Columns[j].ColumnName == "VipGrade") &&
+                            !(soureDt.Columns[j].ColumnName == "UpType" && ConvertService.ConvertToInt(soureDt.Rows[i][j]) == -1))
                         {
                             blAllIsEmpty = true;
                         }

@@ -274,11 +274,13 @@ namespace Torvoza.Vip.Tests
             Key(Rules, Keys.Insert);
             Type(Rules, 0, "UpType", "累计消费");
             Type(Rules, 0, "AmountStep", "900");
+            Key(Rules, Keys.Down);
             Key(Grades, Keys.Down);
             Click(ToolbarItems.Save);
             Assert.Contains("保存成功！", _messages);
             Assert.False(Grades.Editable);
             Assert.Equal(1, Count("OperateLog"));
+            Assert.Equal(3, Count("VipGradeUpPolicy"));
             _form.Dispose();
             Open();
             Assert.Equal(4, Grades.RowCount);

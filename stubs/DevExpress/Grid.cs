@@ -231,13 +231,20 @@ namespace DevExpress.XtraGrid.Views.Grid
         public ShowFilterPanelMode ShowFilterPanelMode;
     }
 
-    /// <summary>A combo cell whose text is parsed by its view: a lookup's display text gives its value.</summary>
+    /// <summary>A combo cell that takes typed text; a lookup's display text gives its value, and NullText keeps the value.</summary>
     internal class ComboBoxCell : DataGridViewComboBoxCell
     {
         public override object ParseFormattedValue(object formattedValue, DataGridViewCellStyle cellStyle, TypeConverter formattedValueTypeConverter, TypeConverter valueTypeConverter)
         {
             GridView view = ((GridControl)DataGridView).MainView;
-            return view.ParseValue(view.ColumnAt(ColumnIndex), formattedValue);
+            RepositoryItemLookUpEdit lookUp = view.ColumnAt(ColumnIndex).RealColumnEdit as RepositoryItemLookUpEdit;
+            string text = Convert.ToString(formattedValue);
+            if (lookUp == null) return text == "" ? (object)DBNull.Value : text;
+            foreach (DataRow row in lookUp.DataSource.Rows)
+            {
+                if (row[lookUp.DisplayMember].ToString() == text) return row[lookUp.ValueMember];
+            }
+            return Value;
         }
     }
 
@@ -528,30 +535,6 @@ namespace DevExpress.XtraGrid.Views.Grid
             return value == null ? "" : value.ToString();
         }
 
-        internal object ParseValue(GridColumn column, object formattedValue)
-        {
-            RepositoryItemLookUpEdit lookUp = column.RealColumnEdit as RepositoryItemLookUpEdit;
-            if (lookUp != null)
-            {
-                foreach (DataRow row in lookUp.DataSource.Rows)
-                {
-                    if (row[lookUp.DisplayMember].ToString() == Convert.ToString(formattedValue)) return row[lookUp.ValueMember];
-                }
-                return DBNull.Value;
-            }
-            if (column.RealColumnEdit is RepositoryItemCheckEdit) return Convert.ToBoolean(formattedValue);
-            string text = Convert.ToString(formattedValue);
-            if (text == "") return DBNull.Value;
-            try
-            {
-                return Convert.ChangeType(text, Table.Columns[column.FieldName].DataType);
-            }
-            catch (Exception)
-            {
-                return text;
-            }
-        }
-
         private CellValueChangedEventArgs CellArgs(int rowHandle, int columnIndex, object value)
         {
             return new CellValueChangedEventArgs { RowHandle = rowHandle, Column = ColumnAt(columnIndex), Value = value };
@@ -602,9 +585,10 @@ namespace DevExpress.XtraGrid.Views.Grid
         private void OnCellValidating(object sender, DataGridViewCellValidatingEventArgs e)
         {
             if (!_grid.IsCurrentCellInEditMode || e.RowIndex >= RowCount) return;
+            // Mono's DataGridView hands over the value already parsed by the cell.
             GridColumn column = ColumnAt(e.ColumnIndex);
-            object value = ParseValue(column, _grid.CurrentCell.EditedFormattedValue);
-            if (value.Equals(GetRowCellValue(e.RowIndex, column.FieldName))) return;
+            object value = e.FormattedValue ?? DBNull.Value;
+            if (Convert.ToString(value) == Convert.ToString(GetRowCellValue(e.RowIndex, column.FieldName))) return;
             BaseContainerValidateEditorEventArgs args = new BaseContainerValidateEditorEventArgs(value);
             _inEditorEvent = true;
             _dropValue = false;
