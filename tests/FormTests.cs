@@ -257,6 +257,7 @@ namespace Torvoza.Vip.Tests
             Key(Grades, Keys.Delete);
             Assert.Equal(2, Grades.RowCount);
             Assert.Equal("", Grades.GetRowCellValue(0, "ParentVipGrade"));
+            Assert.Equal(1, Rules.RowCount);
             Click(ToolbarItems.Save);
             Assert.Equal(1, Count("VipGradeUpPolicy"));
             Assert.Equal(2, Count("VipGrade"));

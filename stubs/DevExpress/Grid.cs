@@ -503,6 +503,7 @@ namespace DevExpress.XtraGrid.Views.Grid
         {
             _grid.CancelEdit();
             _view[rowHandle].Delete();
+            SyncFocus(); // Mono moves the current cell off a deleted row without raising CurrentCellChanged
         }
 
         public void PostEditor()
