@@ -564,22 +564,28 @@ namespace DevExpress.XtraGrid.Views.Grid
             }
         }
 
-        /// <summary>A check box raises CellValueChanging as it is ticked, then its value is posted unless dropped.</summary>
-        private void OnCellContentClick(object sender, DataGridViewCellEventArgs e)
+        /// <summary>Raises an editor event; returns whether a handler dropped the value with HideEditor or CloseEditor.</summary>
+        private bool RaiseEditorEvent(Action raise)
         {
-            DataGridViewCell cell = _grid.CurrentCell;
-            if (!(cell is DataGridViewCheckBoxCell) || !cell.IsInEditMode) return;
             _inEditorEvent = true;
             _dropValue = false;
             try
             {
-                CellValueChanging?.Invoke(this, CellArgs(cell.RowIndex, cell.ColumnIndex, cell.EditedFormattedValue));
+                raise();
             }
             finally
             {
                 _inEditorEvent = false;
             }
-            if (_dropValue) _grid.CancelEdit();
+            return _dropValue;
+        }
+
+        /// <summary>A check box raises CellValueChanging as it is ticked, then its value is posted unless dropped.</summary>
+        private void OnCellContentClick(object sender, DataGridViewCellEventArgs e)
+        {
+            DataGridViewCell cell = _grid.CurrentCell;
+            if (!(cell is DataGridViewCheckBoxCell) || !cell.IsInEditMode) return;
+            if (RaiseEditorEvent(() => CellValueChanging?.Invoke(this, CellArgs(cell.RowIndex, cell.ColumnIndex, cell.EditedFormattedValue)))) _grid.CancelEdit();
             else _grid.EndEdit();
         }
 
@@ -591,16 +597,7 @@ namespace DevExpress.XtraGrid.Views.Grid
             object value = e.FormattedValue ?? DBNull.Value;
             if (Convert.ToString(value) == Convert.ToString(GetRowCellValue(e.RowIndex, column.FieldName))) return;
             BaseContainerValidateEditorEventArgs args = new BaseContainerValidateEditorEventArgs(value);
-            _inEditorEvent = true;
-            _dropValue = false;
-            try
-            {
-                ValidatingEditor?.Invoke(this, args);
-            }
-            finally
-            {
-                _inEditorEvent = false;
-            }
+            RaiseEditorEvent(() => ValidatingEditor?.Invoke(this, args));
             _grid.Rows[e.RowIndex].ErrorText = args.Valid || _dropValue ? "" : args.ErrorText;
             e.Cancel = !args.Valid && !_dropValue;
             if (_dropValue) _restore = new object[] { e.RowIndex, column.FieldName, GetRowCellValue(e.RowIndex, column.FieldName) };
