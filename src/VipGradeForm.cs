@@ -489,7 +489,7 @@ namespace Torvoza.Vip
                             if (i != gridView1.FocusedRowHandle)
                             {
                                 BusinessCommon.ShowMessage("当前组已存在默认等级，需先取消再操作", "");
-                                this.gridView1.CloseEditor();
+                                this.gridView1.HideEditor();
                             }
                         }
                     }
@@ -565,13 +565,14 @@ namespace Torvoza.Vip
                 #endregion
                 #region 清除升级方式
                 string vipGrade = ConvertService.ConvertToString(gridView1.GetRowCellValue(rowHandle, "VipGrade"));
-                // The upgrade rules of the deleted grade are removed from the table itself,
-                // walking from the end so indexes stay valid while removing.
+                // The upgrade rules of the deleted grade are marked deleted, so the save deletes
+                // them too; rules already deleted are skipped, walking from the end because a new
+                // rule leaves the table when deleted.
                 for (int i = _DsVipGrade.Tables[DETAILTABLENAME].Rows.Count - 1; i >= 0; i--)
                 {
-                    if (_DsVipGrade.Tables[DETAILTABLENAME].Rows[i]["VipGrade"].Equals(vipGrade))
+                    if (_DsVipGrade.Tables[DETAILTABLENAME].Rows[i].RowState != DataRowState.Deleted && _DsVipGrade.Tables[DETAILTABLENAME].Rows[i]["VipGrade"].Equals(vipGrade))
                     {
-                        _DsVipGrade.Tables[DETAILTABLENAME].Rows.RemoveAt(i);
+                        _DsVipGrade.Tables[DETAILTABLENAME].Rows[i].Delete();
                     }
                 }
                 #endregion
@@ -643,7 +644,7 @@ namespace Torvoza.Vip
                     {
                         // Each grade may use an upgrade type only once; the grid is filtered to
                         // the focused grade, so only that grade's rules are compared.
-                        if (e.Value.Equals(gvDetail.GetRowCellValue(i, "UpType")))
+                        if (Equals(e.Value, gvDetail.GetRowCellValue(i, "UpType")))
                         {
                             BusinessCommon.ShowMessage("升级方式不能相同", "提示");
                             gvDetail.HideEditor();
@@ -653,7 +654,7 @@ namespace Torvoza.Vip
                 }
                 // Changing the type clears both step values so a step entered for the old type
                 // does not carry over.
-                if (gvDetail.FocusedRowModified)
+                if (!Equals(e.Value, gvDetail.GetFocusedRowCellValue("UpType")))
                 {
                     gvDetail.SetFocusedRowCellValue("AmountStep", null);
                     gvDetail.SetFocusedRowCellValue("IntegralStep", null);

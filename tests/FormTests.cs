@@ -253,13 +253,15 @@ namespace Torvoza.Vip.Tests
             Grades.FocusedRowHandle = 2;
             Key(Grades, Keys.Delete);
             Assert.Equal(3, Grades.RowCount);
+            Grades.FocusedRowHandle = 1;
+            Key(Rules, Keys.Delete);
             Grades.FocusedRowHandle = 0;
             Key(Grades, Keys.Delete);
             Assert.Equal(2, Grades.RowCount);
             Assert.Equal("", Grades.GetRowCellValue(0, "ParentVipGrade"));
-            Assert.Equal(1, Rules.RowCount);
+            Assert.Equal(0, Rules.RowCount);
             Click(ToolbarItems.Save);
-            Assert.Equal(1, Count("VipGradeUpPolicy"));
+            Assert.Equal(0, Count("VipGradeUpPolicy"));
             Assert.Equal(2, Count("VipGrade"));
         }
 
@@ -325,8 +327,11 @@ namespace Torvoza.Vip.Tests
             Click(ToolbarItems.Cancel);
             Assert.Equal("Platinum", Grades.GetRowCellValue(0, "VipGradeName"));
             _answer = DialogResult.Yes;
+            Grades.FocusedRowHandle = 0;
+            Key(Grades, Keys.Delete);
             Click(ToolbarItems.Cancel);
             Assert.Equal("Gold", Grades.GetRowCellValue(0, "VipGradeName"));
+            Assert.Equal(2, Field<DataSet>("_DsVipGrade").Tables["VipGradeUpPolicy"].Rows.Count);
             Assert.False(Grades.Editable);
         }
 

@@ -257,7 +257,7 @@ namespace DevExpress.XtraGrid.Views.Grid
         private GridColumn _focusedColumn;
         private int _focusedRow = -1;
         private string _filter = "";
-        // Set while an editor event runs: HideEditor and CloseEditor then drop the value being validated or changed.
+        // Set while an editor event runs: HideEditor then drops the value being validated or changed.
         private bool _inEditorEvent, _dropValue;
         // The row, field and value that a dropped edit puts back once the editor has closed.
         private object[] _restore;
@@ -437,17 +437,6 @@ namespace DevExpress.XtraGrid.Views.Grid
             get { return _focusedColumn == null ? null : GetFocusedRowCellValue(_focusedColumn.FieldName); }
         }
 
-        /// <summary>Whether the focused row has a changed value being validated or changes not yet ended.</summary>
-        public bool FocusedRowModified
-        {
-            get
-            {
-                if (_focusedRow < 0 || _focusedRow >= RowCount) return false;
-                DataRowView row = _view[_focusedRow];
-                return _inEditorEvent || row.IsEdit || row.IsNew;
-            }
-        }
-
         public int FocusedRowHandle
         {
             get { return _focusedRow; }
@@ -523,12 +512,6 @@ namespace DevExpress.XtraGrid.Views.Grid
             else _grid.CancelEdit();
         }
 
-        public void CloseEditor()
-        {
-            if (_inEditorEvent) _dropValue = true;
-            else _grid.EndEdit();
-        }
-
         protected virtual string GetDisplayText(GridColumn column, object value)
         {
             RepositoryItemLookUpEdit lookUp = column.RealColumnEdit as RepositoryItemLookUpEdit;
@@ -564,7 +547,7 @@ namespace DevExpress.XtraGrid.Views.Grid
             }
         }
 
-        /// <summary>Raises an editor event; returns whether a handler dropped the value with HideEditor or CloseEditor.</summary>
+        /// <summary>Raises an editor event; returns whether a handler dropped the value with HideEditor.</summary>
         private bool RaiseEditorEvent(Action raise)
         {
             _inEditorEvent = true;
@@ -583,10 +566,11 @@ namespace DevExpress.XtraGrid.Views.Grid
         /// <summary>A check box raises CellValueChanging as it is ticked, then its value is posted unless dropped.</summary>
         private void OnCellContentClick(object sender, DataGridViewCellEventArgs e)
         {
-            DataGridViewCell cell = _grid.CurrentCell;
-            if (!(cell is DataGridViewCheckBoxCell) || !cell.IsInEditMode) return;
+            DataGridViewCheckBoxCell cell = _grid.CurrentCell as DataGridViewCheckBoxCell;
+            if (cell == null || !cell.IsInEditMode) return;
             if (RaiseEditorEvent(() => CellValueChanging?.Invoke(this, CellArgs(cell.RowIndex, cell.ColumnIndex, cell.EditedFormattedValue)))) _grid.CancelEdit();
             else _grid.EndEdit();
+            cell.EditingCellValueChanged = false; // else Mono paints and toggles the box from the ended edit
         }
 
         private void OnCellValidating(object sender, DataGridViewCellValidatingEventArgs e)
