@@ -13,12 +13,12 @@ namespace DevExpress.Utils
 
     public class AppearanceDefault
     {
-        public Color ForeColor, BackColor, BorderColor, BackColor2;
-        public LinearGradientMode GradientMode;
+        public Color ForeColor, BackColor;
 
+        /// <summary>Only the plain colours are kept: the stand-in paints no border or gradient.</summary>
         public AppearanceDefault(Color foreColor, Color backColor, Color borderColor, Color backColor2, LinearGradientMode gradientMode)
         {
-            ForeColor = foreColor; BackColor = backColor; BorderColor = borderColor; BackColor2 = backColor2; GradientMode = gradientMode;
+            ForeColor = foreColor; BackColor = backColor;
         }
     }
 
