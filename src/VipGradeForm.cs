@@ -110,18 +110,18 @@ namespace Torvoza.Vip
             _DsVipGrade.Tables[DETAILTABLENAME].PrimaryKey = null;
             dgDetail.DataSource = _DsVipGrade.Tables[DETAILTABLENAME];
 
-            RepositoryItemLookUpEdit riBookCase = new RepositoryItemLookUpEdit();
-            riBookCase.DataSource = Generic.GetTableData("DictVipUpType");
-            riBookCase.ShowFooter = false;
-            riBookCase.ShowHeader = false;
-            riBookCase.ValueMember = "ID";
-            riBookCase.DisplayMember = "Name";
-            riBookCase.PopulateColumns();
-            riBookCase.Columns["ID"].Caption = "编号";
-            riBookCase.Columns["ID"].Visible = false;
-            riBookCase.Columns["Name"].Caption = "升级方式";
-            riBookCase.NullText = "";
-            gvDetail.Columns["UpType"].ColumnEdit = riBookCase;
+            RepositoryItemLookUpEdit riUpType = new RepositoryItemLookUpEdit();
+            riUpType.DataSource = Generic.GetTableData("DictVipUpType");
+            riUpType.ShowFooter = false;
+            riUpType.ShowHeader = false;
+            riUpType.ValueMember = "ID";
+            riUpType.DisplayMember = "Name";
+            riUpType.PopulateColumns();
+            riUpType.Columns["ID"].Caption = "编号";
+            riUpType.Columns["ID"].Visible = false;
+            riUpType.Columns["Name"].Caption = "升级方式";
+            riUpType.NullText = "";
+            gvDetail.Columns["UpType"].ColumnEdit = riUpType;
 
             RepositoryItemComboBox riCombParent = new RepositoryItemComboBox();
             gridView1.Columns["ParentVipGrade"].ColumnEdit = riCombParent;
@@ -258,8 +258,8 @@ namespace Torvoza.Vip
             // The whole data set, pending edits included, is sent for the parent-chain check; any
             // row returned means some grade reaches itself through its ParentVipGrade chain, and
             // saving is refused.
-            DataSet dssss= VipGradeDAL.CheckVipGradeForCte(_DsVipGrade);
-            if(0<dssss.Tables[0].Rows.Count)
+            DataSet dsCircularGrade= VipGradeDAL.CheckVipGradeForCte(_DsVipGrade);
+            if(0<dsCircularGrade.Tables[0].Rows.Count)
             {
                 BusinessCommon.ShowMessage("会员上级等级设置存在死循环，请检查！", "系统提示");
                 return;
@@ -396,19 +396,19 @@ namespace Torvoza.Vip
             {
                 if (soureDt.Rows[i].RowState != DataRowState.Deleted)
                 {
-                    bool blAllIsEmpty = false;
+                    bool blHasValue = false;
                     for (int j = 0; j < iColumnsCount; j++)
                     {
                         if (soureDt.Columns[j].DataType != typeof(bool) &&
                             !ConvertService.ConvertToString(soureDt.Rows[i][j]).Equals(""))
                         {
-                            blAllIsEmpty = true;
+                            blHasValue = true;
                         }
                     }
                     // RemoveAt takes the row out of the table entirely, not just marking it
                     // deleted, so a blank row loaded from the database would vanish without a
                     // delete being saved.
-                    if (blAllIsEmpty == false)
+                    if (blHasValue == false)
                         soureDt.Rows.RemoveAt(i);
                 }
             }
@@ -420,7 +420,7 @@ namespace Torvoza.Vip
             {
                 if (soureDt.Rows[i].RowState != DataRowState.Deleted)
                 {
-                    bool blAllIsEmpty = false;
+                    bool blHasValue = false;
                     for (int j = 0; j < iColumnsCount; j++)
                     {
                         if (soureDt.Columns[j].DataType != typeof(bool) &&
@@ -428,10 +428,10 @@ namespace Torvoza.Vip
                             !(soureDt.Columns[j].ColumnName == "VipGrade") &&
                             !(soureDt.Columns[j].ColumnName == "UpType" && ConvertService.ConvertToInt(soureDt.Rows[i][j]) == -1))
                         {
-                            blAllIsEmpty = true;
+                            blHasValue = true;
                         }
                     }
-                    if (blAllIsEmpty == false)
+                    if (blHasValue == false)
                         soureDt.Rows.RemoveAt(i);
                 }
             }
