@@ -227,7 +227,7 @@ namespace Torvoza.Vip
             // Detail rows are cleared first, and their VipGrade key and the not-chosen UpType -1 are
             // ignored when judging emptiness, because gvDetail_InitNewRow always sets both on a new
             // detail row and it would otherwise never count as empty.
-            DeleteEmptyRow2(_DsVipGrade.Tables[DETAILTABLENAME]);
+            DeleteEmptyDetailRow(_DsVipGrade.Tables[DETAILTABLENAME]);
             // Boolean columns are ignored in the emptiness test, since InitNewRow fills every flag
             // with false; a row with only flags set is still removed.
             DeleteEmptyRow(_DsVipGrade.Tables[MAINTABLENAME]);
@@ -413,7 +413,7 @@ namespace Torvoza.Vip
                 }
             }
         }
-        public static void DeleteEmptyRow2(DataTable soureDt)
+        public static void DeleteEmptyDetailRow(DataTable soureDt)
         {
             int iColumnsCount = soureDt.Columns.Count;
             for (int i = soureDt.Rows.Count - 1; i >= 0; i--)
