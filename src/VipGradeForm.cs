@@ -30,7 +30,6 @@ namespace Torvoza.Vip
         private DevGridView gridView1;
         private DevGridControl dgDetail;
         private DevGridView gvDetail;
-        private DataTable _tempDt = null;
         private DataSet _DsVipGrade = null;
         private readonly string MAINTABLENAME = "VipGrade";
         private readonly string DETAILTABLENAME = "VipGradeUpPolicy";
@@ -361,7 +360,7 @@ namespace Torvoza.Vip
             {
                 // Values that convert to 36500 or less pass, including empty, which means no limit
                 // per the column tooltip.
-                if (Core.ConvertService.ConvertToInt(e.Value) > 36500)
+                if (ConvertService.ConvertToInt(e.Value) > 36500)
                 {
                     e.Valid = false;
                     e.ErrorText = @"天数超出36500，请检查！";
@@ -662,7 +661,7 @@ namespace Torvoza.Vip
             }
             else if(gvDetail.FocusedColumn.FieldName == "UpgradeCycle")
             {
-                if (Core.ConvertService.ConvertToInt(e.Value) > 36500)
+                if (ConvertService.ConvertToInt(e.Value) > 36500)
                 {
                     e.Valid = false;
                     e.ErrorText = @"天数超出36500，请检查！";
@@ -709,14 +708,11 @@ namespace Torvoza.Vip
             {
                 DataRow row = gridView1.GetDataRow(e.RowHandle);
                 string strValue = row[e.Column.FieldName].ToString().Trim();
-                string currvalue = "";
                 if (!string.IsNullOrEmpty(strValue))
                 {
                     foreach (DataRow rw in _vipGroupByVipGrade.Rows)
                     {
-                        currvalue =  rw["VipGrade"].ToString().Trim();
-
-                        if (strValue == currvalue)
+                        if (strValue == rw["VipGrade"].ToString().Trim())
                         {
                             AppearanceHelper.Apply(e.Appearance, style);
                         }
