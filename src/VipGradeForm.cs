@@ -93,8 +93,6 @@ namespace Torvoza.Vip
         #region SetViewData（设置视图）
         private void SetViewData()
         {
-            // This is set again on every load, as the comment notes, otherwise it does not take
-            // effect next time.
             gvDetail.DisplayZeros = true;//在调用一次，否则下次不起效
 
             _DsVipGrade = VipGradeDAL.Select();
